@@ -1,0 +1,354 @@
+using Microsoft.Phone.Maps.Controls;
+using Microsoft.Phone.Maps.Services;
+using Microsoft.Phone.Scheduler;
+using System;
+using System.Collections.Generic;
+using System.Device.Geolocation;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using System.Threading.Tasks;
+using Lumia.Sense;
+
+
+namespace SenseTestApplication.Content
+{
+    class FetchData
+    {
+        StepCounter _stepCounter;
+        ActivityMonitor _activityMonitor;
+        ITrackPointMonitor _routeTracker;
+        PlaceMonitor _placeMonitor;
+        DispatcherTimer _timer;
+
+        List<StepData> _stepDataList;
+        List<ActivityData> _activityDataList;
+        List<RouteData> _routeDataList;
+        List<PlaceData> _placeDataHistoryList;
+        List<PlaceData> _knownPlaceList;
+
+        StepData _currentSteps;
+        ActivityData _currentActivity;
+        RouteData _currentRoute;
+        PlaceData _currentPlace;
+
+        private int _error = -1;
+
+        private FetchData()
+        {
+            _error = -1;
+
+            _currentSteps = new StepData();
+            _currentActivity = new ActivityData();
+            _activityDataList = new List<ActivityData>();
+            _stepDataList = new List<StepData>();
+
+            _currentPlace = new PlaceData();
+            _placeDataHistoryList = new List<PlaceData>();
+            _knownPlaceList = new List<PlaceData>();
+
+            _timer = new DispatcherTimer();
+            _timer.Interval = TimeSpan.FromSeconds(2);
+            _timer.Tick += OnTimerTick;
+            _timer.Start();
+        }
+
+        public async Task Initialize()
+        {
+            if (_stepCounter == null)
+            {
+                _error = await CallSenseAsync(async () =>
+                {
+                    _stepCounter = await StepCounter.GetDefaultAsync();
+                });
+            }
+
+            if (_activityMonitor == null)
+            {
+                _error = await CallSenseAsync(async () =>
+                {
+                    _activityMonitor = await ActivityMonitor.GetDefaultAsync();
+                });
+
+                if (_error == 0)
+                {
+                    _activityMonitor.Enabled = true;
+                }
+                else
+                {
+                    return;
+                }
+            }
+
+            if (_placeMonitor == null)
+            {
+                _error = await CallSenseAsync(async () =>
+                {
+                    _placeMonitor = await PlaceMonitor.GetDefaultAsync();
+                });
+            }
+        }
+
+        // Handles error checking.
+        public async Task<int> CallSenseAsync(Func<Task> action)
+        {
+            Exception exception = null;
+            try
+            {
+                await action();
+            }
+            catch (Exception e)
+            {
+                exception = e;
+            }
+
+            return (exception == null)
+                ? 0
+                : (((int)SenseHelper.GetSenseError(exception.HResult)) + 1);
+        }
+
+        private async void OnTimerTick(object sender, EventArgs args)
+        {
+            await SyncData();
+        }
+
+        public async Task SyncData()
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(async () => 
+            {
+                _currentSteps = ParseSteps(await GetCurrentSteps());
+                _currentActivity = ParseActivity(await GetCurrentActivity());
+                _currentRoute = ParseRoute(await GetCurrentRoute());
+
+                ParseActivityHistory(await GetActivityHistory());
+                ParseStepsHistory(await GetStepsHistory());
+
+                ParseKnownPlaces(await GetKnownPlaces());
+            });
+        }
+
+        StepData ParseSteps(StepCounterReading reader)
+        {
+            StepData data = new StepData();
+
+            if (reader != null)
+            {
+                data._time = reader.Timestamp;
+                data._stepsRun = reader.RunningStepCount;
+                data._timeRun = reader.RunTime;
+                data._stepsWalk = reader.WalkingStepCount;
+                data._timeWalk = reader.WalkTime;
+            }
+
+            return data;
+        }
+
+        ActivityData ParseActivity(ActivityMonitorReading reader)
+        {
+            ActivityData data = new ActivityData();
+
+            if (reader != null)
+            {
+                data._time = reader.Timestamp;
+                data._activity = reader.Mode;
+            }
+
+            return data;
+        }
+
+        RouteData ParseRoute(TrackPoint point)
+        {
+            RouteData data = new RouteData();
+
+            if (point != null)
+            {
+                data._duration = point.LengthOfStay;
+                data._location = point.Position;
+                data._radius = point.Radius;
+                data._time = point.Timestamp;
+            }
+
+            return data;
+        }
+
+        PlaceData ParsePlace(Place place)
+        {
+            PlaceData data = new PlaceData();
+
+            if (place != null)
+            {
+                data._id = place.Id;
+                data._kind = place.Kind;
+                data._position = place.Position;
+                data._radius = place.Radius;
+            }
+
+            return data;
+        }
+
+        void ParseStepsHistory(IList<StepCounterReading> stepList)
+        {
+            if (stepList == null)
+            {
+                return;
+            }
+
+            foreach (StepCounterReading list in stepList)
+            {
+                _stepDataList.Add(ParseSteps(list));
+            }
+        }
+
+        void ParseActivityHistory(IList<ActivityMonitorReading> activityList)
+        {
+            if (activityList == null)
+            {
+                return;
+            }
+
+            foreach (ActivityMonitorReading list in activityList)
+            {
+                _activityDataList.Add(ParseActivity(list));
+            }
+        }
+
+        void ParseRouteHistory(IList<TrackPoint> routeList)
+        {
+            foreach (TrackPoint list in routeList)
+            {
+                _routeDataList.Add(ParseRoute(list));
+            }
+        }
+
+        void ParsePlaceHistory(IList<Place> places)
+        {
+            foreach (Place place in places)
+            {
+                _placeDataHistoryList.Add(ParsePlace(place));
+            }
+        }
+
+        void ParseKnownPlaces(IList<Place> places)
+        {
+            if (places == null)
+            {
+                return;
+            }
+
+            foreach (Place place in places)
+            {
+                _knownPlaceList.Add(ParsePlace(place));
+            }
+        }
+
+        async Task<IList<StepCounterReading>> GetStepsHistory()
+        {
+            IList<StepCounterReading> result = null;
+
+            if (_stepCounter != null)
+            {
+                await CallSenseAsync(async () =>
+                {
+                    DateTimeOffset tenDaysAgo = DateTime.Now - TimeSpan.FromDays(10);
+                    result = await _stepCounter.GetStepCountHistoryAsync(tenDaysAgo, TimeSpan.FromDays(10));
+                });
+            }
+
+            return result;
+        }
+
+        async Task<IList<ActivityMonitorReading>> GetActivityHistory()
+        {
+            IList<ActivityMonitorReading> result = null;
+
+            if (_activityMonitor != null)
+            {
+                await CallSenseAsync(async () =>
+                {
+                    DateTimeOffset tenDaysAgo = DateTime.Now - TimeSpan.FromDays(10);
+                    result = await _activityMonitor.GetActivityHistoryAsync(tenDaysAgo, TimeSpan.FromDays(10));
+                });
+            }
+
+            return result;
+        }
+
+        async Task<IList<TrackPoint>> GetRouteHistory()
+        {
+            IList<TrackPoint> result = null;
+
+            if (_routeTracker != null)
+            {
+                await CallSenseAsync(async () =>
+                {
+                    DateTimeOffset tenDaysAgo = DateTime.Now - TimeSpan.FromDays(10);
+                    result = await _routeTracker.GetTrackPointsAsync(tenDaysAgo, TimeSpan.FromDays(10));
+                });
+            }
+
+            return result;
+        }
+
+        async Task<IList<Place>> GetKnownPlaces()
+        {
+            IList<Place> result = null;
+
+            if (_placeMonitor != null)
+            {
+                await CallSenseAsync(async () =>
+                {
+                   result = await _placeMonitor.GetKnownPlacesAsync();
+                });
+            }
+
+            return result;
+        }
+
+        async Task<ActivityMonitorReading> GetCurrentActivity()
+        {
+            ActivityMonitorReading reading = null;
+
+            if (_activityMonitor != null)
+            {
+                await CallSenseAsync(async () =>
+                    {
+                        reading = await _activityMonitor.GetCurrentReadingAsync();
+                    });
+            }
+
+            return reading;
+        }
+
+        async Task<StepCounterReading> GetCurrentSteps()
+        {
+            StepCounterReading reading = null;
+
+            if (_stepCounter != null)
+            {
+                await CallSenseAsync(async () =>
+                {
+                    reading = await _stepCounter.GetCurrentReadingAsync();
+                });
+            }
+
+            return reading;
+        }
+
+        async Task<TrackPoint> GetCurrentRoute()
+        {
+            TrackPoint reading = null;
+
+            if (_routeTracker != null)
+            {
+                await CallSenseAsync(async () =>
+                {
+                    reading = await _routeTracker.GetPointAtAsync(DateTime.Now);
+                });
+            }
+
+            return reading;
+        }
+    }
+}
