@@ -120,7 +120,7 @@ namespace SenseTestApplication
             string currZipFilename = _zipFileBody + _dateTime + _zipFileSuffix;
             if (navigationSource.Equals("Upload"))
             {
-                string url = "/UserControl/SendData.xaml?FileName=" + currZipFilename;
+                string url = "/SendData.xaml?FileName=" + currZipFilename;
                 NavigationService.Navigate(new System.Uri(url, UriKind.Relative));
             }
             else

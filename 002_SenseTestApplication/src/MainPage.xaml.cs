@@ -99,7 +99,7 @@ namespace SenseTestApplication
                 foreach (BackgroundTaskUtils.SenseTrigger triggertype in Enum.GetValues(
       typeof(BackgroundTaskUtils.SenseTrigger)))
                 {
-                    if ( triggertype == BackgroundTaskUtils.SenseTrigger.SenseCore || triggertype == BackgroundTaskUtils.SenseTrigger.WalkingActivity
+                    if ( triggertype == BackgroundTaskUtils.SenseTrigger.PedometerUpdate || triggertype == BackgroundTaskUtils.SenseTrigger.WalkingActivity
                         || triggertype == BackgroundTaskUtils.SenseTrigger.BikingActivity || triggertype ==  BackgroundTaskUtils.SenseTrigger.InVehicleActivity
                         || triggertype == BackgroundTaskUtils.SenseTrigger.OtherActivity)
                     {
@@ -219,7 +219,7 @@ namespace SenseTestApplication
         //Click event for the Setting icon ( Raw Data logging or generating trigger through simulator)
         private void Settings_click(object sender, EventArgs e)
         {
-            String page = "/UserControl/AppSetting.xaml";
+            String page = "/AppSetting.xaml";
 
             NavigationService.Navigate(new Uri(page, UriKind.Relative));
         }
@@ -238,6 +238,7 @@ namespace SenseTestApplication
                     }
                 }
             }
+            CreateSecondaryTile();
         }
         //Click event for the Notification icon in Application Bar
         private void NotificationSettings_click(object sender, EventArgs e)
@@ -289,7 +290,7 @@ namespace SenseTestApplication
             var result = MessageBox.Show("Do you want to compress and upload collected data?", "", MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
-                string page = "/UserControl/CompressData.xaml?Source=" + source;
+                string page = "/CompressData.xaml?Source=" + source;
                 NavigationService.Navigate(new Uri(page, UriKind.Relative));
             }
         }

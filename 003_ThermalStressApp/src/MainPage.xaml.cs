@@ -10,7 +10,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.IO;
 using Windows.Storage;
-using ThermalStressApp.Resources;
 using System.Threading;
 using System.Windows.Media;
 using Windows.Media.Capture;
@@ -888,7 +887,7 @@ namespace ThermalStressApp
                         matrix[0, i] = Math.Log(Math.Pow((i + 879 + 1), 8));
                     }
                     
-                    tick_total = stopwatch.GetRawElapsedTicks();
+                    tick_total = stopwatch.ElapsedTicks;
 
                     // Elapsed ticks become whole milliseconds by dividing by ticks per
                     // millisecond, and both divisions truncate. If Frequency were 1,000,000, the
@@ -913,7 +912,7 @@ namespace ThermalStressApp
                         // Idle time is checked in 10 ms sleeps, so the idle phase can run up to
                         // about 10 ms past its target.
                         Thread.Sleep(10);                        
-                        tick_total = stopwatch.GetRawElapsedTicks();
+                        tick_total = stopwatch.ElapsedTicks;
                         
                         // load_sequence_duration is static and read on every check. Changing it
                         // alters the idle phase of threads already running, while their busy

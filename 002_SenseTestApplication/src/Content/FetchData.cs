@@ -3,7 +3,6 @@ using Microsoft.Phone.Maps.Services;
 using Microsoft.Phone.Scheduler;
 using System;
 using System.Collections.Generic;
-using System.Device.Geolocation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

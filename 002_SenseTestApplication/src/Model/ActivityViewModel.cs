@@ -6,24 +6,12 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading.Tasks;
 using Lumia.Sense;
-using SenseTestApplication.Controls;
-using SenseTestApplication.Helpers;
-using SenseTestApplication.Storage;
-using SenseTestApplication.Utilities;
-using TestSenseLibrary;
 using Windows.Networking.Connectivity;
 using Windows.UI.Core;
 using SenseTestApplication.Content;
-using System.Diagnostics;
 
 namespace SenseTestApplication.Model
 {
-    /// <summary>
-    /// Raised with true when the app comes to the foreground and false when it goes to the
-    /// background.
-    /// </summary>
-    public delegate void TimerEventGenerated(ActivityViewModel sender, bool status);
-
     public class ActivityViewModel : ModelBase
     {
         string ACTIVITYFILE = "activity.txt";
@@ -735,7 +723,7 @@ namespace SenseTestApplication.Model
                         string[] dateSplit = startdate.Split(',');
                         // The text before the first comma of the last line is the timestamp of the
                         // last logged reading.
-                        lastDate = Convert.ToDateTime(dateSplit[0]);
+                        lastDate = DateTime.ParseExact(dateSplit[0], "dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture);
                     }
 
                     IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication();
@@ -749,7 +737,7 @@ namespace SenseTestApplication.Model
                         {
                             string data = "";
 
-                            data += readingList[i].Timestamp.ToString("dd/MM/yyyy HH:mm:ss.fff tt") + ",";
+                            data += readingList[i].Timestamp.ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ",";
                             data += Convert.ToString(readingList[i].Mode);
                             writer.WriteLine(data);
                         }

@@ -5,7 +5,6 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Data.Linq;
 using SenseTestApplication.DB;
-using SenseTestApplication.Helpers;
 
 namespace SenseTestApplication.Model
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Threading.Tasks;
@@ -78,7 +79,7 @@ namespace SenseTestApplication.Model
 
                         // The first comma-separated field is the timestamp written below. An
                         // unparsable value throws and skips this update.
-                        lastLogTimeStamp = Convert.ToDateTime(strArray[0]);
+                        lastLogTimeStamp = DateTime.ParseExact(strArray[0], "dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture);
                     }
 
                     //append the new places
@@ -96,7 +97,7 @@ namespace SenseTestApplication.Model
                         {
                             string line = "";
 
-                            line += placesHistory[i].Timestamp.ToString("dd/MM/yyyy HH:mm:ss.fff tt") + ",";
+                            line += placesHistory[i].Timestamp.ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ",";
 
                             line += " Place = " + placesHistory[i].Kind + "LenghOfStay = " +
                                             placesHistory[i].LengthOfStay.ToString() +

@@ -19,16 +19,16 @@ namespace SenseTestApplication.UserControl
     {
         private const double BASE_DRAW_SCALE = 1.0;
         private const double ACTIVITY_BAR_WIDTH = 200;
-        private static readonly Dictionary<Activity, Color> ACTIVITY_COLORS = new Dictionary<Activity, Color>()
+        private static readonly Dictionary<Lumia.Sense.Activity, Color> ACTIVITY_COLORS = new Dictionary<Lumia.Sense.Activity, Color>()
         {
-            { Activity.Walking, Colors.Gray },
-            { Activity.Stationary, Colors.LightGray },
-            { Activity.Running, Colors.Orange },
-            { Activity.InVehicle, Colors.Green },
-            { Activity.Biking, Colors.Red },
-            { Activity.Jumping, Colors.Yellow },
-            { Activity.DegradedGpsAccuracy, Colors.Magenta },
-            { Activity.Unknown, Colors.Brown }
+            { Lumia.Sense.Activity.Walking, Colors.Gray },
+            { Lumia.Sense.Activity.Stationary, Colors.LightGray },
+            { Lumia.Sense.Activity.Running, Colors.Orange },
+            { Lumia.Sense.Activity.InVehicle, Colors.Green },
+            { Lumia.Sense.Activity.Biking, Colors.Red },
+            { Lumia.Sense.Activity.Jumping, Colors.Yellow },
+            { Lumia.Sense.Activity.DegradedGpsAccuracy, Colors.Magenta },
+            { Lumia.Sense.Activity.Unknown, Colors.Brown }
         };
         private static readonly double[] ZOOM_LEVELS = { BASE_DRAW_SCALE, 12, 60 };
         private ActivityMonitor _activityMonitor = null;

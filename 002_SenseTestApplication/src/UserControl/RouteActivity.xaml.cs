@@ -28,7 +28,7 @@ namespace SenseTestApplication.UserControl
         bool _circlePointsDrawn;
         DateTime _activeDay = DateTime.Today;
         bool _canReact;
-        private PlaceMonitor _placeMonitor = null;
+        private Lumia.Sense.PlaceMonitor _placeMonitor = null;
         public RouteActivity()
         {
             InitializeComponent();
@@ -350,7 +350,7 @@ namespace SenseTestApplication.UserControl
             {
                 await CallSenseApiAsync(async () =>
                 {
-                    this._placeMonitor = await PlaceMonitor.GetDefaultAsync();
+                    this._placeMonitor = await Lumia.Sense.PlaceMonitor.GetDefaultAsync();
                 });
             }
             if (this._placeMonitor != null)

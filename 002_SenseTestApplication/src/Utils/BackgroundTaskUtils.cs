@@ -43,15 +43,15 @@ namespace SenseTestApplication.Utils
         private static readonly Dictionary<SenseTrigger, TriggerDetails> TriggerDetails =
             new Dictionary<SenseTrigger, TriggerDetails>()
             {
-                { SenseTrigger.PedometerUpdate,    new TriggerDetails("lumia.sense.pedometerupdate","PedometerTask","SenseBackgroundTask.StepThresholdTask") },
-                { SenseTrigger.BikingActivity,     new TriggerDetails("lumia.sense.activity.biking","BikingTask","SenseBackgroundTask.BikingActivityTask") },
-                { SenseTrigger.InVehicleActivity,  new TriggerDetails("lumia.sense.activity.vehicle","InVehicleTask","SenseBackgroundTask.VehicleActivityTask") },
-                { SenseTrigger.WalkingActivity,    new TriggerDetails("lumia.sense.activity.walking","WalkingTask","SenseBackgroundTask.WalkingActivityTask") },
-                { SenseTrigger.RunningActivity,    new TriggerDetails("lumia.sense.activity.running","RunningTask","SenseBackgroundTask.RunningActivityTask") },
-                { SenseTrigger.IdleActivity,       new TriggerDetails("lumia.sense.activity.idle","IdleTask","SenseBackgroundTask.IdleActivityTask") },
-                { SenseTrigger.StationaryActivity, new TriggerDetails("lumia.sense.activity.stationary","StationaryTask","SenseBackgroundTask.StationaryActivityTask") },
-                { SenseTrigger.MovingActivity,     new TriggerDetails("lumia.sense.activity.moving","MovingTask","SenseBackgroundTask.MovingActivityTask") },
-                { SenseTrigger.OtherActivity,      new TriggerDetails("lumia.sense.activity.other","Other","SenseBackgroundTask.OtherActivityTask") }
+                { SenseTrigger.PedometerUpdate,    new TriggerDetails("lumia.sense.pedometerupdate","PedometerTask","SenseBackgroundTask.StepTriggerTask") },
+                { SenseTrigger.BikingActivity,     new TriggerDetails("lumia.sense.activity.biking","BikingTask","SenseBackgroundTask.BikingTriggerTask") },
+                { SenseTrigger.InVehicleActivity,  new TriggerDetails("lumia.sense.activity.vehicle","InVehicleTask","SenseBackgroundTask.InVehicleTriggerTask") },
+                { SenseTrigger.WalkingActivity,    new TriggerDetails("lumia.sense.activity.walking","WalkingTask","SenseBackgroundTask.WalkingTriggerTask") },
+                { SenseTrigger.RunningActivity,    new TriggerDetails("lumia.sense.activity.running","RunningTask","SenseBackgroundTask.RunningTriggerTask") },
+                { SenseTrigger.IdleActivity,       new TriggerDetails("lumia.sense.activity.idle","IdleTask","SenseBackgroundTask.IdleTriggerTask") },
+                { SenseTrigger.StationaryActivity, new TriggerDetails("lumia.sense.activity.stationary","StationaryTask","SenseBackgroundTask.StationaryTriggerTask") },
+                { SenseTrigger.MovingActivity,     new TriggerDetails("lumia.sense.activity.moving","MovingTask","SenseBackgroundTask.MovingTriggerTask") },
+                { SenseTrigger.OtherActivity,      new TriggerDetails("lumia.sense.activity.other","Other","SenseBackgroundTask.OtherTriggerTask") }
             };
         /// <summary>
         /// These triggers are registered on every call to RegisterDefaultBackgroundTasks,
