@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading.Tasks;
 using Lumia.Sense;
@@ -12,23 +10,8 @@ using Xunit;
 
 namespace SenseApp.Tests
 {
-    /// <summary>
-    /// The data logs, written as the phone's culture would write them.
-    /// </summary>
-    public class LogTests : PhoneTest, IDisposable
+    public class LogTests : PhoneTest
     {
-        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
-
-        public LogTests()
-        {
-            CultureInfo.CurrentCulture = new CultureInfo("en-US");
-        }
-
-        public void Dispose()
-        {
-            CultureInfo.CurrentCulture = _culture;
-        }
-
         /// <summary>
         /// The latest day of the last week whose day of the month is after the 12th, where a log
         /// read back as month/day fails; yesterday when there is none.
@@ -43,15 +26,6 @@ namespace SenseApp.Tests
                 }
             }
             return DateTime.Today.AddDays(-1);
-        }
-
-        private static string[] Lines(string file)
-        {
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (var reader = new StreamReader(new IsolatedStorageFileStream(file, FileMode.Open, store)))
-            {
-                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            }
         }
 
         [Fact]
@@ -93,6 +67,47 @@ namespace SenseApp.Tests
             Assert.StartsWith(day.AddHours(-16).ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ", Place = Home", lines[0]);
             Assert.Contains("TotalVisitCount = 2", lines[0]);
             Assert.Equal(lines.Skip(1).Take(2), lines.Skip(3));
+        }
+
+        [Fact]
+        public async Task StepLogAppendsOnlyReadingsNewerThanItsLastLine()
+        {
+            DateTimeOffset first = DateTime.Today.AddDays(-2).AddHours(10);
+            Steps(first, 6000, 150);
+            Steps(first.AddHours(14), 8000, 400);
+            var steps = StepViewModel.GetInstance();
+            await steps.Initialize();
+            await steps.UpdateStepDataFile();
+
+            Steps(first.AddDays(1), 9000, 400);
+            await steps.UpdateStepDataFile();
+
+            string[] lines = Lines("stepdata.txt");
+            Assert.Equal(3, lines.Length);
+            Assert.Equal(first.AddDays(1).ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ",400,00:02:13,9000,01:15:00", lines[2]);
+        }
+
+        [Fact]
+        public async Task StoppingTheRecordingEmptiesTheLogs()
+        {
+            SenseTestAppSettings.GetInstance().SetAppRecordData(true);
+            SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();
+            Steps(DateTimeOffset.Now.AddHours(-1), 100, 0);
+            SenseRecorder.Record(new ActivityMonitorReading(DateTimeOffset.Now.AddHours(-1), Activity.Walking));
+            await StepViewModel.GetInstance().Initialize();
+            await ActivityViewModel.GetInstance().Initialize();
+            Assert.NotEmpty(Lines("stepdata.txt"));
+            Assert.NotEmpty(Lines("activity.txt"));
+
+            // What the recording setting does when the user stops the recording.
+            SenseTestAppSettings.GetInstance().SetAppRecordData(false);
+            SenseTestAppSettings.GetInstance().SetActivationDate(DateTime.Now.Date.Ticks);
+            SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();
+
+            Assert.False(SenseTestAppSettings.GetInstance().GetAppRecordData());
+            Assert.Empty(Lines("stepdata.txt"));
+            Assert.Empty(Lines("activity.txt"));
+            Assert.Empty(Lines("activityfeedback.txt"));
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Threading.Tasks;
 using Lumia.Sense;
@@ -9,12 +11,16 @@ using Windows.UI.Notifications;
 namespace SenseApp.Tests
 {
     /// <summary>
-    /// Each test starts on a new phone: no sensor readings, settings, logs, tasks or toasts.
+    /// Each test starts on a new phone: no sensor readings, settings, logs, tasks or toasts, and
+    /// the phone's culture.
     /// </summary>
-    public abstract class PhoneTest
+    public abstract class PhoneTest : IDisposable
     {
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+
         protected PhoneTest()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             SenseRecorder.Clear();
             IsolatedStorageSettings.ApplicationSettings.Clear();
             ToastNotificationManager.History.Clear();
@@ -29,6 +35,39 @@ namespace SenseApp.Tests
                 {
                     store.DeleteFile(file);
                 }
+            }
+        }
+
+        public void Dispose()
+        {
+            CultureInfo.CurrentCulture = _culture;
+        }
+
+        /// <summary>
+        /// What the action printed: the message boxes and toasts it showed.
+        /// </summary>
+        protected static async Task<string> Printed(Func<Task> action)
+        {
+            TextWriter console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
+        }
+
+        protected static string[] Lines(string file)
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var reader = new StreamReader(new IsolatedStorageFileStream(file, FileMode.Open, store)))
+            {
+                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
 
