@@ -10,7 +10,6 @@ namespace Lumia.Sense
 {
     public enum PlaceKind
     {
-        Unknown,
         Home,
         Work,
         Frequent,

@@ -22,7 +22,6 @@ namespace Lumia.Sense
     /// </summary>
     public enum SenseErrors : uint
     {
-        GeneralFailure = 0x80040000,
         SensorNotAvailable = 0x80040001,
         BlockedByLocationMode = 0x80040002,
         BlockedByPrivacySettings = 0x80040003

@@ -13,7 +13,7 @@ namespace Windows.Storage
     public sealed class ApplicationData
     {
         private static readonly ApplicationData _current = new ApplicationData();
-        private readonly ApplicationDataContainer _localSettings = new ApplicationDataContainer("LocalSettings");
+        private readonly ApplicationDataContainer _localSettings = new ApplicationDataContainer();
 
         public static ApplicationData Current
         {
@@ -31,12 +31,9 @@ namespace Windows.Storage
         private readonly Dictionary<string, ApplicationDataContainer> _containers = new Dictionary<string, ApplicationDataContainer>();
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        internal ApplicationDataContainer(string name)
+        internal ApplicationDataContainer()
         {
-            Name = name;
         }
-
-        public string Name { get; private set; }
 
         public IReadOnlyDictionary<string, ApplicationDataContainer> Containers
         {
@@ -60,7 +57,7 @@ namespace Windows.Storage
                 {
                     throw new KeyNotFoundException(name);
                 }
-                container = new ApplicationDataContainer(name);
+                container = new ApplicationDataContainer();
                 _containers.Add(name, container);
             }
             return container;
