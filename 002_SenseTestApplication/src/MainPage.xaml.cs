@@ -55,7 +55,6 @@ namespace SenseTestApplication
             if (NavigationContext.QueryString.TryGetValue("ToastLaunch", out queryString) || NavigationContext.QueryString.TryGetValue("SecondaryLaunch", out queryString))
             {
                 NavigationService.Navigate(new Uri("/UserControl/AppTriggerFeedback.xaml?TriggerName=" + queryString, UriKind.Relative));
-                NavigationService.RemoveBackEntry();
             }
             else
             {

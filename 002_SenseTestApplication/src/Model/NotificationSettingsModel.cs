@@ -6,7 +6,7 @@ using System.ComponentModel;
 
 namespace SenseTestApplication.Model
 {
-    class NotificationSettingsModel
+    public class NotificationSettingsModel
     {
         public ObservableCollection<NotificationSettingsItem> Activities { get; set; }
 

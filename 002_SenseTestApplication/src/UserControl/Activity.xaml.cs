@@ -55,7 +55,7 @@ namespace SenseTestApplication.UserControl
             DataContext = _instance;
 
             // set activity date to today 
-            _activityDate = System.DateTime.Now;
+            _activityDate = System.DateTime.Now.Date;
 
             _instance.UpdateActivityDate(DateTime.Now.Date);
 

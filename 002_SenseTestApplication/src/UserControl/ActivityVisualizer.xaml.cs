@@ -28,7 +28,9 @@ namespace SenseTestApplication.UserControl
             { Lumia.Sense.Activity.Biking, Colors.Red },
             { Lumia.Sense.Activity.Jumping, Colors.Yellow },
             { Lumia.Sense.Activity.DegradedGpsAccuracy, Colors.Magenta },
-            { Lumia.Sense.Activity.Unknown, Colors.Brown }
+            { Lumia.Sense.Activity.Unknown, Colors.Brown },
+            { Lumia.Sense.Activity.Idle, Colors.DarkGray },
+            { Lumia.Sense.Activity.Moving, Colors.Purple }
         };
         private static readonly double[] ZOOM_LEVELS = { BASE_DRAW_SCALE, 12, 60 };
         private ActivityMonitor _activityMonitor = null;
@@ -177,8 +179,7 @@ namespace SenseTestApplication.UserControl
                         {
                            delta -= (fromDateActivity.Date - prevActivity.Timestamp);
                         }
-                        // Every mode the monitor returns needs an entry in ACTIVITY_COLORS, or the
-                        // indexer throws.
+                        // ACTIVITY_COLORS has an entry for every mode the monitor returns.
                         AppendActivityBarBlock(ACTIVITY_COLORS[prevActivity.Mode], delta);
                         prevActivity = activity;
                     }
@@ -272,11 +273,11 @@ namespace SenseTestApplication.UserControl
 
             if (callException != null)
             {
-                await SenseTestApplication.Content.Error.ShowErrorMessage(callException.HResult);
+                await SenseTestApplication.Content.Error.ShowErrorMessage((int)SenseHelper.GetSenseError(callException.HResult));
 
                 // Handle the exception if it was an expected ones related to enablement.
-                if (((uint)Lumia.Sense.SenseErrors.BlockedByLocationMode == callException.HResult) ||
-                    ((uint)Lumia.Sense.SenseErrors.BlockedByPrivacySettings == callException.HResult)
+                if (((uint)Lumia.Sense.SenseErrors.BlockedByLocationMode == (uint)callException.HResult) ||
+                    ((uint)Lumia.Sense.SenseErrors.BlockedByPrivacySettings == (uint)callException.HResult)
                     )
                 {
                     // Blocked-by-settings errors count as success, so the page still draws after
