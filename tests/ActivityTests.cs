@@ -65,7 +65,6 @@ namespace SenseApp.Tests
             Mode(_day.AddHours(-1), Activity.Still);
             Mode(_day.AddHours(8), Activity.Walking);
             Mode(_day.AddHours(8.5), Activity.Still);
-            Mode(_day.AddHours(8.5) + TimeSpan.FromMinutes(10), Activity.Idle);
             Mode(_day.AddHours(9), Activity.Walking);
             Mode(_day.AddHours(9) + TimeSpan.FromMinutes(5), Activity.Still);
             Mode(_day.AddHours(9.5), Activity.Idle);

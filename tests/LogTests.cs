@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Threading.Tasks;
 using Lumia.Sense;
 using SenseTestApplication;
@@ -29,44 +28,46 @@ namespace SenseApp.Tests
         }
 
         [Fact]
-        public async Task ActivityLogAppendsAgainOnlyTheReadingsOfItsLastDay()
+        public async Task ActivityLogIsCreatedAndAppendsOnlyReadingsNewerThanItsLastLine()
         {
             DateTime day = DayAfterThe12th();
             SenseRecorder.Record(new ActivityMonitorReading(day.AddHours(-16), Activity.Walking));
             SenseRecorder.Record(new ActivityMonitorReading(day.AddHours(9), Activity.Stationary));
-            SenseRecorder.Record(new ActivityMonitorReading(day.AddHours(10), Activity.Running));
-            SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();
             var activity = ActivityViewModel.GetInstance();
             await activity.Initialize();
 
+            // There is no activity.txt yet.
             await activity.UpdateActivityDataFile();
+            SenseRecorder.Record(new ActivityMonitorReading(day.AddHours(10), Activity.Running));
             await activity.UpdateActivityDataFile();
 
             string[] lines = Lines("activity.txt");
-            Assert.Equal(5, lines.Length);
+            Assert.Equal(3, lines.Length);
             Assert.Equal(day.AddHours(-16).ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ",Walking", lines[0]);
-            Assert.Equal(lines.Skip(1).Take(2), lines.Skip(3));
+            Assert.Equal(day.AddHours(10).ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ",Running", lines[2]);
         }
 
         [Fact]
-        public async Task PlacesLogAppendsAgainOnlyTheVisitsOfItsLastDay()
+        public async Task PlacesLogAppendsOnlyVisitsNewerThanItsLastLine()
         {
             DateTime day = DayAfterThe12th();
             var home = new BasicGeoposition { Latitude = 60.17, Longitude = 24.94 };
+            var work = new BasicGeoposition { Latitude = 60.2, Longitude = 24.9 };
             SenseRecorder.Record(new Place(1, PlaceKind.Home, home, 50, day.AddHours(-16), TimeSpan.FromHours(9)));
-            SenseRecorder.Record(new Place(2, PlaceKind.Work, new BasicGeoposition { Latitude = 60.2, Longitude = 24.9 }, 80, day.AddHours(9), TimeSpan.FromHours(8)));
+            SenseRecorder.Record(new Place(2, PlaceKind.Work, work, 80, day.AddHours(9), TimeSpan.FromHours(8)));
             SenseRecorder.Record(new Place(1, PlaceKind.Home, home, 50, day.AddHours(18), TimeSpan.FromHours(5)));
             var maps = new MapsModel();
             await maps.Init();
 
             await maps.UpdatePlacesLogFile();
+            SenseRecorder.Record(new Place(2, PlaceKind.Work, work, 80, day.AddHours(23.5), TimeSpan.FromMinutes(20)));
             await maps.UpdatePlacesLogFile();
 
             string[] lines = Lines("places.txt");
-            Assert.Equal(5, lines.Length);
+            Assert.Equal(4, lines.Length);
             Assert.StartsWith(day.AddHours(-16).ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ", Place = Home", lines[0]);
             Assert.Contains("TotalVisitCount = 2", lines[0]);
-            Assert.Equal(lines.Skip(1).Take(2), lines.Skip(3));
+            Assert.StartsWith(day.AddHours(23.5).ToString("dd/MM/yyyy HH:mm:ss.fff tt", CultureInfo.InvariantCulture) + ", Place = Work", lines[3]);
         }
 
         [Fact]

@@ -62,8 +62,10 @@ namespace SenseApp.Tests
             Assert.Equal("lumia.sense.activity.walking", ((DeviceManufacturerNotificationTrigger)walking.Trigger).TriggerQualifier);
             Assert.False(((DeviceManufacturerNotificationTrigger)walking.Trigger).OneShot);
 
-            BackgroundTaskUtils.UnregisterNotification(BackgroundTaskUtils.SenseTrigger.WalkingActivity);
+            Assert.True(BackgroundTaskUtils.UnregisterNotification(BackgroundTaskUtils.SenseTrigger.WalkingActivity));
             Assert.DoesNotContain(BackgroundTaskRegistration.AllTasks.Values, r => r.Name == "WalkingTask");
+            // The two default tasks are still registered, so they keep their background access.
+            Assert.Equal(BackgroundAccessStatus.AllowedMayUseActiveRealTimeConnectivity, BackgroundExecutionManager.GetAccessStatus());
         }
     }
 }

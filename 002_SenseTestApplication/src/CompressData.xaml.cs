@@ -88,8 +88,9 @@ namespace SenseTestApplication
                             fastZip.CreateZip(zipFile, zipDirectory, true, "");
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show("Failed to compress files: " + ex.Message);
                     }
                 }
             });
@@ -97,15 +98,17 @@ namespace SenseTestApplication
         private void ProcessFileMethod(object sender, ScanEventArgs args)
         {
             mUptoFileCount++;
-            // This is integer division, so 3 of 4 files gives 75. Only a count of at least the
-            // total reaches 100 and calls CompressDone.
+            // This is integer division, so 3 of 4 files gives 75. CompressDone is called once,
+            // when the count reaches the total; files past it (the zip itself, files in
+            // subfolders) only add to the count.
             int percentCompleted = mUptoFileCount * 100 / _totalFileCount;
+            bool lastFile = mUptoFileCount == _totalFileCount;
             // CreateZip blocks the UI thread, so these queued updates run only after it returns.
             Dispatcher.BeginInvoke(() =>
             {
                 progressBar1.Maximum = 100;
                 progressBar1.Value = percentCompleted;
-                if (percentCompleted >= 100)
+                if (lastFile)
                 {
                     CompressDone();
                 }

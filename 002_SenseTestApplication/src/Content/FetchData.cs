@@ -194,6 +194,7 @@ namespace SenseTestApplication.Content
                 return;
             }
 
+            _stepDataList.Clear();
             foreach (StepCounterReading list in stepList)
             {
                 _stepDataList.Add(ParseSteps(list));
@@ -207,6 +208,7 @@ namespace SenseTestApplication.Content
                 return;
             }
 
+            _activityDataList.Clear();
             foreach (ActivityMonitorReading list in activityList)
             {
                 _activityDataList.Add(ParseActivity(list));
@@ -236,6 +238,7 @@ namespace SenseTestApplication.Content
                 return;
             }
 
+            _knownPlaceList.Clear();
             foreach (Place place in places)
             {
                 _knownPlaceList.Add(ParsePlace(place));

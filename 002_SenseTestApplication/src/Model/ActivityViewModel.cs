@@ -194,6 +194,7 @@ namespace SenseTestApplication.Model
                             int k;
                             for (k = j + 1; k < readingList.Count; k++)
                             {
+                                stopDuration = readingList[k].Timestamp - movementReading.Timestamp;
                                 if (readingList[k].OnFoot())
                                 {
                                     // Setting j to k - 1 lets the j loop's increment land on the
@@ -202,7 +203,6 @@ namespace SenseTestApplication.Model
                                     j = k - 1;
                                     break;
                                 }
-                                stopDuration = readingList[k].Timestamp - movementReading.Timestamp;
                             }
                             // The readings ran out while still off foot, so the stop is measured
                             // up to now. If that is under MIN_STOP_DURATION, the walk counts as
@@ -732,8 +732,9 @@ namespace SenseTestApplication.Model
 
                     for (int i = 0; i < readingList.Count; i++)
                     {
-                        // With an empty file, every reading in the history is written.
-                        if (startdate.Length == 0 || readingList[i].Timestamp > lastDate.Date)
+                        // With an empty file, every reading in the history is written; otherwise
+                        // only the readings newer than the last logged one.
+                        if (startdate.Length == 0 || readingList[i].Timestamp > lastDate)
                         {
                             string data = "";
 
@@ -821,9 +822,9 @@ namespace SenseTestApplication.Model
         {
             using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                IsolatedStorageFileStream readFile = new IsolatedStorageFileStream(filename, FileMode.Open, appStorage);
                 if (appStorage.FileExists(filename))
                 {
+                    IsolatedStorageFileStream readFile = new IsolatedStorageFileStream(filename, FileMode.Open, appStorage);
                     StreamReader reader = new StreamReader(readFile);
                     String line = "";
                     String lastline = "";

@@ -141,12 +141,14 @@ namespace SenseTestApplication.Model
                 ///Check if database exists in that IsolatedStorage.
                 if (!SenseDataDB.DatabaseExists())
                 {
-                    QueryDB();
+                    SenseDataDB.CreateDatabase();
                 }
+                QueryDB();
             }
             catch (Exception e1)
             {
-
+                // Rethrown, so OnDBActivateComplete sees the failure in e.Error.
+                throw;
             }
         }
 
@@ -171,7 +173,8 @@ namespace SenseTestApplication.Model
             var placeItems = from PlaceMonitorItem placeItem in SenseDataDB.PlaceMonitorItem select placeItem;
             PlaceItemsInDB = new List<PlaceMonitorItem>(placeItems);
 
-            // Sets the field, not the property, so DBActivated is not raised from here.
+            // Sets the field, not the property, so DBActivated is not raised from here but from
+            // OnDBActivateComplete.
             _IsDBActivated = true;
         }
 
@@ -186,6 +189,7 @@ namespace SenseTestApplication.Model
                 return;
             }
             _dbInitDone = true;
+            IsDBActivated = true;
         }
         private void SetBackgroundOperationProperty()
         {

@@ -91,9 +91,9 @@ namespace SenseTestApplication.Model
 
                     for (int i = 0; i < placesHistory.Count; i++)
                     {
-                        // An empty log writes every visit. Otherwise a visit is compared with
-                        // midnight of the last logged day, not its exact time.
-                        if (placeStr.Length == 0 || placesHistory[i].Timestamp > lastLogTimeStamp.Date)
+                        // An empty log writes every visit. Otherwise only the visits newer than the
+                        // last logged one are written.
+                        if (placeStr.Length == 0 || placesHistory[i].Timestamp > lastLogTimeStamp)
                         {
                             string line = "";
 

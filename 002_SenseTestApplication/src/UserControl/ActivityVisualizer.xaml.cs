@@ -93,13 +93,15 @@ namespace SenseTestApplication.UserControl
 
         async private Task UpdateScreenAsync()
         {
+            // Zoom stays off until this redraw ends, so two redraws never interleave.
+            ZoomButton.IsEnabled = false;
             actTextBlock.Text = "Activity on " + Convert.ToDateTime(activityDate).ToString("dd/MM/yyyy");
             // Zooming redraws the page, so old blocks and rows must be removed first.
             ActivityPanel.Children.Clear();
             TimePanel.Children.Clear();
             ZoomLabel.Text = ZOOM_LEVELS[_currentZoomLevel] + " pixel(s) per minute";
 
-            DateTime fromDateActivity = Convert.ToDateTime(activityDate);
+            DateTime fromDateActivity = Convert.ToDateTime(activityDate).Date;
             DateTime end = fromDateActivity.AddDays(1.0);
             if (fromDateActivity.Date == DateTime.Now.Date)
             {
@@ -201,6 +203,7 @@ namespace SenseTestApplication.UserControl
             {
                 MessageBox.Show("Failed to fetch activities");
             }
+            ZoomButton.IsEnabled = true;
         }
 
         private void SaveActivityGraph()

@@ -89,6 +89,7 @@ namespace SenseTestApplication.UserControl
         private async Task RenderPlaces()
         {
             cts.Cancel();
+            cts = new CancellationTokenSource();
             // Both collections are cleared so pins from the previously shown day do not remain.
             PlacesMap.MapElements.Clear();
             PlacesMap.Layers.Clear();

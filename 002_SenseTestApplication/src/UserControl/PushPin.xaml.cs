@@ -45,7 +45,7 @@ namespace SenseTestApplication.UserControl
 		/// </summary>
 		private void PushPinDoubleTap(object sender, GestureEventArgs e)
 		{
-			((PhoneApplicationFrame)App.Current.RootVisual).Navigate(new Uri("/UserControl/PlacesTracksFeedback.xaml?Description=" + _description , UriKind.Relative));
+			((PhoneApplicationFrame)App.Current.RootVisual).Navigate(new Uri("/UserControl/PlacesTracksFeedback.xaml?Description=" + Uri.EscapeDataString(_description) , UriKind.Relative));
 		}
 	
     }

@@ -68,7 +68,13 @@ namespace SenseTestApplication.UserControl
             MyMap.MapElements.Clear();
             MyMap.Layers.Clear();
             _routeLine.Path.Clear();
-            _routePoints = await _viewModel.RouteListForDay(date.Date);
+            IList<TrackPoint> points = await _viewModel.RouteListForDay(date.Date);
+            // A load for another day started meanwhile, and its points are the ones to show.
+            if (date.Date != _activeDay.Date)
+            {
+                return;
+            }
+            _routePoints = points;
 
             // Operations to remove points that are't actually from the date when TrackPoint NOT NULL
             if (_routePoints != null)

@@ -102,10 +102,12 @@ namespace SenseTestApplication.Utils
                     {
                         foundOEMtask = true;
                         task.Value.Unregister(true);
+                        hasRegistered = true;
                         break;
                     }
                 }
-                if (foundOEMtask)
+                // Background access is for the whole app, so it is removed only with its last task.
+                if (foundOEMtask && BackgroundTaskRegistration.AllTasks.Count == 0)
                 {
                     BackgroundExecutionManager.RemoveAccess();
                 }
