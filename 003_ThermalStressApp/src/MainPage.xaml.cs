@@ -115,12 +115,12 @@ namespace ThermalStressApp
             InitializeComponent();
 
             // Fill up the dummyData arrays
-            for (int i = 0; i < dummyData_Upload.Length - 1; i++)
+            for (int i = 0; i < dummyData_Upload.Length; i++)
             {
                 // 97 is the ASCII code for 'a', matching the disk buffer.
                 dummyData_Upload[i] = 97;
             }
-            for (int i = 0; i < dummyData_disk.Length - 1; i++)
+            for (int i = 0; i < dummyData_disk.Length; i++)
             {
                 dummyData_disk[i] = 'a';
             }
@@ -204,11 +204,14 @@ namespace ThermalStressApp
         private void CameraCheck_Unchecked_1(object sender, RoutedEventArgs e)
         {
             // The source is stopped before the sink is detached, so the sink is never changed
-            // while capturing.
-            front_captureSource.Stop();
+            // while capturing. Without a front camera, CameraCheck_Checked made neither.
+            if (Microsoft.Devices.Camera.IsCameraTypeSupported(CameraType.FrontFacing))
+            {
+                front_captureSource.Stop();
 
-            front_fileSink.CaptureSource = null;
-            front_fileSink.IsolatedStorageFileName = null;
+                front_fileSink.CaptureSource = null;
+                front_fileSink.IsolatedStorageFileName = null;
+            }
 
             viewfinderCanvas.Visibility = Visibility.Collapsed;     // Stop viewing from the VideoBrush        
         }
@@ -289,9 +292,13 @@ namespace ThermalStressApp
         
         private void Location_Unchecked_1(object sender, RoutedEventArgs e)
         {
-            // Abort is the only way the polling loop ends. The watcher is left started and is
-            // reused by the next thread.
+            // Abort is the only way the polling loop ends. The watcher is stopped, and the next
+            // thread reuses it and starts it again.
             locationThread.Abort();
+            if (watcher != null)
+            {
+                watcher.Stop();
+            }
         }
 
         // Continually asks the OS for location updates. Be sure to update the location capability in WMAppManifest.xml
@@ -319,6 +326,7 @@ namespace ThermalStressApp
                 GeoPosition<GeoCoordinate> loc = watcher.Position;
                 if (loc.Timestamp.LocalDateTime.Ticks != lastLocTimestamp)
                 {
+                    lastLocTimestamp = loc.Timestamp.LocalDateTime.Ticks;
                     // New Location
                     this.Dispatcher.BeginInvoke(a = () =>
                     {
@@ -949,9 +957,9 @@ namespace ThermalStressApp
             }
             else
             {
-                // Convert.ToUInt16 throws on text that is not a whole number in 0..65535. A value
+                // Text that is not a whole number in 0..65535, such as "1.", gives 0. A value
                 // above 9 is treated as 0, so the box count stays within 0..9.
-                nbr_of_boxes = Convert.ToUInt16(GPU_boxes.Text);
+                UInt16.TryParse(GPU_boxes.Text, out nbr_of_boxes);
 
                 if (nbr_of_boxes > 9)
                 {
