@@ -92,7 +92,7 @@ namespace SenseApp.Tests
         public async Task StoppingTheRecordingEmptiesTheLogs()
         {
             SenseTestAppSettings.GetInstance().SetAppRecordData(true);
-            SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();
+            SenseTestAppSettings.GetInstance().CreateStepActivityFiles();
             Steps(DateTimeOffset.Now.AddHours(-1), 100, 0);
             SenseRecorder.Record(new ActivityMonitorReading(DateTimeOffset.Now.AddHours(-1), Activity.Walking));
             await StepViewModel.GetInstance().Initialize();
@@ -103,7 +103,7 @@ namespace SenseApp.Tests
             // What the recording setting does when the user stops the recording.
             SenseTestAppSettings.GetInstance().SetAppRecordData(false);
             SenseTestAppSettings.GetInstance().SetActivationDate(DateTime.Now.Date.Ticks);
-            SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();
+            SenseTestAppSettings.GetInstance().CreateStepActivityFiles();
 
             Assert.False(SenseTestAppSettings.GetInstance().GetAppRecordData());
             Assert.Empty(Lines("stepdata.txt"));

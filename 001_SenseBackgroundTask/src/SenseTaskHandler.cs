@@ -90,7 +90,7 @@ namespace SenseBackgroundTask
 
             if (isSupported)
             {
-                StepCounter _StepCounter;
+                StepCounter stepCounter;
                 
                 object obj;
 
@@ -117,12 +117,12 @@ namespace SenseBackgroundTask
                 {
                     LogMessage("StepCounter supported");
 
-                    _StepCounter = null;
+                    stepCounter = null;
 
                     // Calls StepCounter.GetDefaultAsync to create an instance of a StepCounter that is used to retrieve step counter readings.
                     if (await CallSenseApiAsync(async () =>
                     {
-                        _StepCounter = await StepCounter.GetDefaultAsync();
+                        stepCounter = await StepCounter.GetDefaultAsync();
                     }))
                     {
                         LogMessage("StepCounter initialized");
@@ -132,7 +132,7 @@ namespace SenseBackgroundTask
                         // Calls StepCounter.GetCurrentReadingAsync to retrieve data for the current step counter reading.
                         if (await CallSenseApiAsync(async () =>
                         {
-                            reading = await _StepCounter.GetCurrentReadingAsync();
+                            reading = await stepCounter.GetCurrentReadingAsync();
                         }) && reading != null)
                         {
                             LogMessage("StepCounter Current reading is " + reading);

@@ -38,7 +38,7 @@ namespace SenseTestApplication
                     // Date.Ticks is midnight of today, so the new activation date falls on a day
                     // boundary rather than the current time.
                     SenseTestAppSettings.GetInstance().SetActivationDate(DateTime.Now.Date.Ticks);
-                    SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();  
+                    SenseTestAppSettings.GetInstance().CreateStepActivityFiles();  
 
                 }
             }

@@ -32,15 +32,15 @@ namespace SenseTestApplication
             InitializeComponent();
             TextBlockInfo.Text = "Compressing files...";
             progressBar1.Visibility = Visibility.Visible;
-            DateTime _zipFileCreationTime = DateTime.Now;
+            DateTime zipFileCreationTime = DateTime.Now;
             // Builds "_yyyy-MM-dd_HH-mm-ss" with two-digit fields. This gives one name per second,
             // without colons, for the zip and the mail attachment.
-            _dateTime = "_" + Convert.ToString(_zipFileCreationTime.Year) + "-"
-                   + string.Format("{0:00}", _zipFileCreationTime.Month)
-                   + "-" + string.Format("{0:00}", _zipFileCreationTime.Day)
-                   + "_" + string.Format("{0:00}", _zipFileCreationTime.Hour) + "-"
-                   + string.Format("{0:00}", _zipFileCreationTime.Minute) + "-"
-                   + string.Format("{0:00}", _zipFileCreationTime.Second);
+            _dateTime = "_" + Convert.ToString(zipFileCreationTime.Year) + "-"
+                   + string.Format("{0:00}", zipFileCreationTime.Month)
+                   + "-" + string.Format("{0:00}", zipFileCreationTime.Day)
+                   + "_" + string.Format("{0:00}", zipFileCreationTime.Hour) + "-"
+                   + string.Format("{0:00}", zipFileCreationTime.Minute) + "-"
+                   + string.Format("{0:00}", zipFileCreationTime.Second);
             DoCompress();
         }
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -53,11 +53,11 @@ namespace SenseTestApplication
             // UI thread.
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
-                using (IsolatedStorageFile leIsolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication())
+                using (IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     try
                     {
-                        String[] files = leIsolatedStorageFile.GetFileNames();
+                        String[] files = isolatedStorageFile.GetFileNames();
                         if (files.Count() == 0)
                         {
                             MessageBox.Show("No Files to Zip");
@@ -68,19 +68,19 @@ namespace SenseTestApplication
                             // The first stored file is opened only to read its full path. The text
                             // up to the last backslash is the store's folder. With no backslash,
                             // the result is empty.
-                            IsolatedStorageFileStream leTestIsolatedStorageFileStream = new IsolatedStorageFileStream(files[0], FileMode.OpenOrCreate, leIsolatedStorageFile);
-                            zipDirectory = leTestIsolatedStorageFileStream.Name;
+                            IsolatedStorageFileStream firstFileStream = new IsolatedStorageFileStream(files[0], FileMode.OpenOrCreate, isolatedStorageFile);
+                            zipDirectory = firstFileStream.Name;
                             int charLastIndex = zipDirectory.LastIndexOf('\\');
                             zipDirectory = zipDirectory.Substring(0, charLastIndex + 1);
                             // SendData reads this static value to find the zip.
                             SendData.resultZipDirectory = zipDirectory;
-                            leTestIsolatedStorageFileStream.Close();
+                            firstFileStream.Close();
                             // Set before CreateZip, so ProcessFileMethod never divides by zero.
                             // The empty-store case never reaches it.
                             _totalFileCount = files.Count();
-                            FastZipEvents evnt = new FastZipEvents();
-                            evnt.ProcessFile = new ProcessFileHandler(ProcessFileMethod); //initialize delegate
-                            FastZip fastZip = new FastZip(evnt);
+                            FastZipEvents zipEvents = new FastZipEvents();
+                            zipEvents.ProcessFile = new ProcessFileHandler(ProcessFileMethod); //initialize delegate
+                            FastZip fastZip = new FastZip(zipEvents);
                             fastZip.CreateEmptyDirectories = true;
                             var zipFile = zipDirectory + _zipFileBody + _dateTime + _zipFileSuffix;
                             // Zips the whole folder recursively with no file filter. The zip is

@@ -91,7 +91,7 @@ namespace SenseTestApplication
             {
                 // Stores midnight of today, not the current time.
                 SenseTestAppSettings.GetInstance().SetActivationDate(DateTime.Now.Date.Ticks);
-                SenseTestAppSettings.GetInstance().CreateStepAcitivityFiles();
+                SenseTestAppSettings.GetInstance().CreateStepActivityFiles();
                 SenseTestAppSettings.GetInstance().FirstLaunchConsumed();
                 SenseTestAppSettings.GetInstance().SetAppRecordData(true);
 

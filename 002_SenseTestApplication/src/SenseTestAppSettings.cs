@@ -26,7 +26,7 @@ namespace SenseTestApplication
 		/// FileMode.Create truncates existing files, so this erases stored step, activity and
 		/// activity feedback data.
 		/// </summary>
-		public void CreateStepAcitivityFiles()
+		public void CreateStepActivityFiles()
 		{
 			using (var store = IsolatedStorageFile.GetUserStoreForApplication())
 			{

@@ -128,30 +128,30 @@ namespace SenseTestApplication.Content
             });
         }
 
-        StepData ParseSteps(StepCounterReading reader)
+        StepData ParseSteps(StepCounterReading reading)
         {
             StepData data = new StepData();
 
-            if (reader != null)
+            if (reading != null)
             {
-                data._time = reader.Timestamp;
-                data._stepsRun = reader.RunningStepCount;
-                data._timeRun = reader.RunTime;
-                data._stepsWalk = reader.WalkingStepCount;
-                data._timeWalk = reader.WalkTime;
+                data.Time = reading.Timestamp;
+                data.StepsRun = reading.RunningStepCount;
+                data.TimeRun = reading.RunTime;
+                data.StepsWalk = reading.WalkingStepCount;
+                data.TimeWalk = reading.WalkTime;
             }
 
             return data;
         }
 
-        ActivityData ParseActivity(ActivityMonitorReading reader)
+        ActivityData ParseActivity(ActivityMonitorReading reading)
         {
             ActivityData data = new ActivityData();
 
-            if (reader != null)
+            if (reading != null)
             {
-                data._time = reader.Timestamp;
-                data._activity = reader.Mode;
+                data.Time = reading.Timestamp;
+                data.Activity = reading.Mode;
             }
 
             return data;
@@ -163,10 +163,10 @@ namespace SenseTestApplication.Content
 
             if (point != null)
             {
-                data._duration = point.LengthOfStay;
-                data._location = point.Position;
-                data._radius = point.Radius;
-                data._time = point.Timestamp;
+                data.Duration = point.LengthOfStay;
+                data.Location = point.Position;
+                data.Radius = point.Radius;
+                data.Time = point.Timestamp;
             }
 
             return data;
@@ -178,10 +178,10 @@ namespace SenseTestApplication.Content
 
             if (place != null)
             {
-                data._id = place.Id;
-                data._kind = place.Kind;
-                data._position = place.Position;
-                data._radius = place.Radius;
+                data.Id = place.Id;
+                data.Kind = place.Kind;
+                data.Position = place.Position;
+                data.Radius = place.Radius;
             }
 
             return data;
@@ -195,9 +195,9 @@ namespace SenseTestApplication.Content
             }
 
             _stepDataList.Clear();
-            foreach (StepCounterReading list in stepList)
+            foreach (StepCounterReading reading in stepList)
             {
-                _stepDataList.Add(ParseSteps(list));
+                _stepDataList.Add(ParseSteps(reading));
             }
         }
 
@@ -209,17 +209,17 @@ namespace SenseTestApplication.Content
             }
 
             _activityDataList.Clear();
-            foreach (ActivityMonitorReading list in activityList)
+            foreach (ActivityMonitorReading reading in activityList)
             {
-                _activityDataList.Add(ParseActivity(list));
+                _activityDataList.Add(ParseActivity(reading));
             }
         }
 
         void ParseRouteHistory(IList<TrackPoint> routeList)
         {
-            foreach (TrackPoint list in routeList)
+            foreach (TrackPoint point in routeList)
             {
-                _routeDataList.Add(ParseRoute(list));
+                _routeDataList.Add(ParseRoute(point));
             }
         }
 

@@ -10,35 +10,35 @@ namespace SenseTestApplication.Content
     /// </summary>
     public class StepData
     {
-        public DateTimeOffset _time { get; set; }
-        public uint _stepsWalk { get; set; }
-        public uint _stepsRun { get; set; }
+        public DateTimeOffset Time { get; set; }
+        public uint StepsWalk { get; set; }
+        public uint StepsRun { get; set; }
         /// <summary>
         /// Walking and running time are kept separate to match the separate step counts.
         /// </summary>
-        public TimeSpan _timeWalk { get; set; }
-        public TimeSpan _timeRun { get; set; }
+        public TimeSpan TimeWalk { get; set; }
+        public TimeSpan TimeRun { get; set; }
     }
     public class ActivityData
     {
-        public DateTimeOffset _time { get; set; }
-        public Lumia.Sense.Activity _activity { get; set; }
+        public DateTimeOffset Time { get; set; }
+        public Lumia.Sense.Activity Activity { get; set; }
     }
     public class RouteData
     {
-        public DateTimeOffset _time { get; set; }
-        public TimeSpan _duration { get; set; }
-        public double _radius { get; set; }
-        public Windows.Devices.Geolocation.BasicGeoposition _location { get; set; }
+        public DateTimeOffset Time { get; set; }
+        public TimeSpan Duration { get; set; }
+        public double Radius { get; set; }
+        public Windows.Devices.Geolocation.BasicGeoposition Location { get; set; }
     }
 
     public class PlaceData
     {
-        public uint _id { get; set; }
-        public DateTimeOffset _time { get; set; }
-        public Lumia.Sense.PlaceKind _kind { get; set; }
-        public TimeSpan _lengthOfStay { get; set; }
-        public Windows.Devices.Geolocation.BasicGeoposition _position { get; set; }
-        public double _radius { get; set; }
+        public uint Id { get; set; }
+        public DateTimeOffset Time { get; set; }
+        public Lumia.Sense.PlaceKind Kind { get; set; }
+        public TimeSpan LengthOfStay { get; set; }
+        public Windows.Devices.Geolocation.BasicGeoposition Position { get; set; }
+        public double Radius { get; set; }
     }
 }

@@ -579,7 +579,7 @@ namespace SenseTestApplication.Model
         private TimeSpan GetWakeUpTime(IList<ActivityMonitorReading> activityList, DateTime sleepDate, DateTime date)
         {
             TimeSpan wakeUpTime = new TimeSpan();
-            TimeSpan prevWakeUpTime = new TimeSpan(), currenWakeupTime;
+            TimeSpan prevWakeUpTime = new TimeSpan(), currentWakeUpTime;
             bool foundMovement = false;
             int inactiveFlipNoiseCounter = 0;
 
@@ -596,7 +596,7 @@ namespace SenseTestApplication.Model
                 {
                     // The reading after a movement, whatever its mode, decides whether that
                     // movement was noise.
-                    currenWakeupTime = new TimeSpan(curTimestamp.Hour, curTimestamp.Minute, curTimestamp.Second);
+                    currentWakeUpTime = new TimeSpan(curTimestamp.Hour, curTimestamp.Minute, curTimestamp.Second);
 
                     DateTime wakeupDate = new DateTime(date.Year, date.Month, date.Day, curTimestamp.Hour, curTimestamp.Minute, curTimestamp.Second);
                     // diff.Hours is the hours component. Sleep at 23:00 and a reading at 07:00
@@ -620,7 +620,7 @@ namespace SenseTestApplication.Model
 
                     // stationary noise is usually for a few seconds, use the timeout to ignore stationary flips
                     // Also ignore if the flips are not continuous 
-                    if ((currenWakeupTime - prevWakeUpTime) > maxInactiveNoiseAllowed || inactiveFlipNoiseCounter > numOfNoisesAllowed)
+                    if ((currentWakeUpTime - prevWakeUpTime) > maxInactiveNoiseAllowed || inactiveFlipNoiseCounter > numOfNoisesAllowed)
                     {
                         wakeUpTime = prevWakeUpTime;
                         break;

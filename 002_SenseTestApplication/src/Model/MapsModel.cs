@@ -26,7 +26,7 @@ namespace SenseTestApplication.Model
         }
 
 
-        private async Task go()
+        private async Task InitializePlaceMonitorAsync()
         {
             _placeMonitor = await PlaceMonitor.GetDefaultAsync();
         }
@@ -39,7 +39,7 @@ namespace SenseTestApplication.Model
             //only if needed, init placeMonitor
             if (_placeMonitor == null)
             {
-                _error = await CallSenseApiAsync(() => go());
+                _error = await CallSenseApiAsync(() => InitializePlaceMonitorAsync());
             }
 
             if (_error == -1 && _placeMonitor != null)

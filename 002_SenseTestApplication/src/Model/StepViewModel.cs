@@ -33,7 +33,7 @@ namespace SenseTestApplication.Model
         public event TimerEventGenerated TimerEventGenerated;
         //stepdata reading
         private StepData _stepDataInit;
-        private bool _initiDone;
+        private bool _initDone;
 
         //expose the steps date string.
         public string StepsDate
@@ -150,7 +150,7 @@ namespace SenseTestApplication.Model
                 }
                 // OnForeGround does nothing with the file or the baseline until this flag is set,
                 // because only here has _stepDataInit been created.
-                _initiDone = true;
+                _initDone = true;
             }
         }
 
@@ -212,12 +212,12 @@ namespace SenseTestApplication.Model
         {
             // The file is updated before the baseline is refreshed and before the timer is
             // restarted at the end of the method.
-            if (_stepCounter != null && SenseTestAppSettings.GetInstance().GetAppRecordData() && _initiDone) //for testing
+            if (_stepCounter != null && SenseTestAppSettings.GetInstance().GetAppRecordData() && _initDone) //for testing
             {
                 await UpdateStepDataFile();
             }
 
-            if (_stepCounter != null && _initiDone)
+            if (_stepCounter != null && _initDone)
             {
                 // The baseline is refreshed on every return to the foreground because the date may
                 // have changed while the app was in the background. Without this, the day's totals
@@ -510,9 +510,9 @@ namespace SenseTestApplication.Model
                 }
                 else
                 {
-                    IsolatedStorageFileStream test = new IsolatedStorageFileStream(filename,
+                    IsolatedStorageFileStream newFile = new IsolatedStorageFileStream(filename,
                         FileMode.Create, file);
-                    test.Close();
+                    newFile.Close();
                     return "";
                 }
             }

@@ -144,7 +144,7 @@ namespace SenseTestApplication.UserControl
                 _activityDate = _activityDate.AddDays(-1);
                 _instance.UpdateActivityDate(_activityDate);
 
-                await AcitivitySummaryForDayFromSensor(_activityDate);
+                await ActivitySummaryForDayFromSensor(_activityDate);
             }
         }
 
@@ -156,7 +156,7 @@ namespace SenseTestApplication.UserControl
 
                 _instance.UpdateActivityDate(_activityDate);
 
-                await AcitivitySummaryForDayFromSensor(_activityDate);
+                await ActivitySummaryForDayFromSensor(_activityDate);
             }
         }
 
@@ -176,11 +176,11 @@ namespace SenseTestApplication.UserControl
 
                 _instance.UpdateActivityDate(_activityDate);
 
-                await AcitivitySummaryForDayFromSensor(_activityDate);
+                await ActivitySummaryForDayFromSensor(_activityDate);
             }
         }
 
-        private async Task AcitivitySummaryForDayFromSensor(DateTime date)
+        private async Task ActivitySummaryForDayFromSensor(DateTime date)
         {
             // The timer and buttons stay off during the five sequential sensor queries, so neither
             // the 1-second poll nor another click runs alongside them. They come back only after

@@ -13,7 +13,7 @@ namespace SenseTestApplication.UserControl
     public partial class AppTriggerFeedback : PhoneApplicationPage
     {
         /// <summary>
-        /// The same file name is recreated empty by SenseTestAppSettings.CreateStepAcitivityFiles,
+        /// The same file name is recreated empty by SenseTestAppSettings.CreateStepActivityFiles,
         /// so both must stay in step.
         /// </summary>
         private string _feedbackFileName = "activityfeedback.txt";

@@ -17,7 +17,7 @@ namespace SenseTestApplication.UserControl
     public partial class PlaceMonitor
     {
         private readonly MapsModel _viewModel;
-        private DateTime _iCurrentDate = DateTime.Today;
+        private DateTime _currentDate = DateTime.Today;
         private IList<Place> _knownPlaceList;
         private GeoCoordinateWatcher _geoWatcher;
 
@@ -29,7 +29,7 @@ namespace SenseTestApplication.UserControl
 
             _viewModel = new MapsModel();
             // The label is the day name plus the short date in the phone's culture.
-            btCurrentDay.Content = _iCurrentDate.DayOfWeek.ToString() + " " + _iCurrentDate.Date.ToShortDateString();
+            btCurrentDay.Content = _currentDate.DayOfWeek.ToString() + " " + _currentDate.Date.ToShortDateString();
         }
 
         private void PageLoaded(object sender, RoutedEventArgs e)
@@ -73,7 +73,7 @@ namespace SenseTestApplication.UserControl
             _geoWatcher.PositionChanged += OnPositionChanged;
             _geoWatcher.Start();
 
-            _knownPlaceList = await _viewModel.GetPlacesHistory(_iCurrentDate.Date, 1);
+            _knownPlaceList = await _viewModel.GetPlacesHistory(_currentDate.Date, 1);
             await RenderPlaces();
         }
 
@@ -167,26 +167,26 @@ namespace SenseTestApplication.UserControl
         private async void PreviousDayClicked(object sender, RoutedEventArgs e)
         {
             // There is no bound on the date, so Next can move past today.
-            _iCurrentDate = _iCurrentDate.AddDays(-1);
-            btCurrentDay.Content = _iCurrentDate.DayOfWeek.ToString() + " " + _iCurrentDate.Date.ToShortDateString();
-            _knownPlaceList = await _viewModel.GetPlacesHistory(_iCurrentDate.Date, 1);
+            _currentDate = _currentDate.AddDays(-1);
+            btCurrentDay.Content = _currentDate.DayOfWeek.ToString() + " " + _currentDate.Date.ToShortDateString();
+            _knownPlaceList = await _viewModel.GetPlacesHistory(_currentDate.Date, 1);
             await RenderPlaces();
         }
 
         private async void CurrentDayClicked(object sender, RoutedEventArgs e)
         {
-            _iCurrentDate = DateTime.Today;
-            btCurrentDay.Content = _iCurrentDate.DayOfWeek.ToString() + " " + _iCurrentDate.Date.ToShortDateString();
-            _knownPlaceList = await _viewModel.GetPlacesHistory(_iCurrentDate.Date, 1);
+            _currentDate = DateTime.Today;
+            btCurrentDay.Content = _currentDate.DayOfWeek.ToString() + " " + _currentDate.Date.ToShortDateString();
+            _knownPlaceList = await _viewModel.GetPlacesHistory(_currentDate.Date, 1);
             await RenderPlaces();
             // Of the day buttons, only the current-day button refreshes the places log.
             await _viewModel.UpdatePlacesLogFile();
         }
         private async void NextDayClicked(object sender, RoutedEventArgs e)
         {
-            _iCurrentDate = _iCurrentDate.AddDays(1);
-            btCurrentDay.Content = _iCurrentDate.DayOfWeek.ToString() + " " + _iCurrentDate.Date.ToShortDateString();
-            _knownPlaceList = await _viewModel.GetPlacesHistory(_iCurrentDate.Date, 1);
+            _currentDate = _currentDate.AddDays(1);
+            btCurrentDay.Content = _currentDate.DayOfWeek.ToString() + " " + _currentDate.Date.ToShortDateString();
+            _knownPlaceList = await _viewModel.GetPlacesHistory(_currentDate.Date, 1);
             await RenderPlaces();
         }
 

@@ -12,7 +12,7 @@ namespace SenseTestApplication.UserControl
     public partial class PlacesTracksFeedback : PhoneApplicationPage
     {
         /// <summary>
-        /// This file is not in CreateStepAcitivityFiles' list, so it is never truncated there.
+        /// This file is not in CreateStepActivityFiles' list, so it is never truncated there.
         /// </summary>
         private string _placesfeedbackFileName = "placestrackfeedback.txt";
         private string placesTrackInfo;

@@ -6,7 +6,7 @@ namespace SenseTestApplication.UserControl
     using System.Threading.Tasks;
     using Microsoft.Phone.Maps.Services;
 
-    public static class QueryAsyncExtenstions
+    public static class QueryAsyncExtensions
     {
         /// <summary>
         /// A cancelled query ends the task as canceled, an error faults it, otherwise it returns
