@@ -71,8 +71,8 @@ namespace SenseBackgroundTask
                 ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastText01);
             var launch = xml.CreateAttribute("launch");
             launch.Value = "/MainPage.xaml?ToastLaunch=" + content;
-            ((XmlElement)xml.GetElementsByTagName("toast")[0]).Attributes.SetNamedItem(launch);
-            ((XmlElement)xml.GetElementsByTagName("text")[0]).InnerText = content;
+            xml.GetElementsByTagName("toast")[0].Attributes.SetNamedItem(launch);
+            xml.GetElementsByTagName("text")[0].InnerText = content;
             var toast = new ToastNotification(xml);
             ToastNotificationManager.CreateToastNotifier().Show(toast);
         }

@@ -174,9 +174,7 @@ namespace SenseTestApplication
         }        
         private async Task<Windows.Storage.StorageFile> GetFile(string fileName)
         {
-            var storageFile = await ApplicationData.Current.LocalFolder.GetFileAsync(fileName);
-
-            return storageFile;
+            return await ApplicationData.Current.LocalFolder.GetFileAsync(fileName);
         }
     }
 }

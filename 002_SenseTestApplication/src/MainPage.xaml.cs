@@ -20,10 +20,8 @@ using SenseTestApplication.UserControl;
 using SenseTestApplication.Utils;
 using Microsoft.Phone;
 using System.IO;
-using Microsoft.Phone.Tasks;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
-using SenseTestApplication.Utils;
 
 namespace SenseTestApplication
 {

@@ -235,7 +235,7 @@ namespace ThermalStressApp
                 LayoutRoot.Children.Remove(ds_pointer_slider[ds_counter_slider--]);
                 if (ds_counter_slider == 0)
                 {
-                    LayoutRoot.Children.Remove(ds_pointer_slider[(int)ds_counter_slider]);
+                    LayoutRoot.Children.Remove(ds_pointer_slider[ds_counter_slider]);
                 }
             }
 
@@ -316,11 +316,9 @@ namespace ThermalStressApp
             // The first reading is the baseline, and only a timestamp that differs from it counts
             // as a new location.
             long lastLocTimestamp;
-            Action a;
             lastLocTimestamp = watcher.Position.Timestamp.LocalDateTime.Ticks;
             while (true)
             {
-                a = null; // reset
                 // Polled from a background thread, so the status text is updated through the
                 // Dispatcher.
                 GeoPosition<GeoCoordinate> loc = watcher.Position;
@@ -328,7 +326,7 @@ namespace ThermalStressApp
                 {
                     lastLocTimestamp = loc.Timestamp.LocalDateTime.Ticks;
                     // New Location
-                    this.Dispatcher.BeginInvoke(a = () =>
+                    this.Dispatcher.BeginInvoke(() =>
                     {
                         txtStatus.Text = "Loc update at: " + loc.Timestamp.LocalDateTime.ToString();
                     });
@@ -502,8 +500,6 @@ namespace ThermalStressApp
             // up only inside its callback.
             cbc.CreateIfNotExist(false, (cic_response) =>
             {
-                var response = cic_response.Response;
-
                 // make a blob
                 blob = cbc.GetBlobReference("foo");
                 NetworkUploadHelper();
@@ -972,7 +968,7 @@ namespace ThermalStressApp
                 LayoutRoot.Children.Remove(ds_pointer[ds_counter--]);       
                 if (ds_counter == 0)
                 {
-                    LayoutRoot.Children.Remove(ds_pointer[(int)ds_counter]);
+                    LayoutRoot.Children.Remove(ds_pointer[ds_counter]);
                 }
             }
 

@@ -8,18 +8,6 @@ namespace Windows.Data.Xml.Dom
 {
     public class XmlDocument : global::System.Xml.XmlDocument
     {
-        public override global::System.Xml.XmlElement CreateElement(string prefix, string localName, string namespaceURI)
-        {
-            return new XmlElement(prefix, localName, namespaceURI, this);
-        }
-    }
-
-    public class XmlElement : global::System.Xml.XmlElement
-    {
-        internal XmlElement(string prefix, string localName, string namespaceURI, XmlDocument document)
-            : base(prefix, localName, namespaceURI, document)
-        {
-        }
     }
 }
 

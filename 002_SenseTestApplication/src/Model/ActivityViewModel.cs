@@ -149,8 +149,7 @@ namespace SenseTestApplication.Model
 
             if (error == -1 && _stepCounter != null)
             {
-                IList<ActivityMonitorReading> readingList = null;
-                readingList = await GetActivityHistory(date);
+                IList<ActivityMonitorReading> readingList = await GetActivityHistory(date);
 
                 // We automatically note out the first point of activity reading as the start of day and the last point as the end of day.
                 // Thus, we need at least two readings to do analysis. If less than two readings are obtained, simply return.
@@ -251,8 +250,8 @@ namespace SenseTestApplication.Model
                                             // 1274 steps gives 25.48, rounded to 25, shown as
                                             // 1250. Math.Round sends halves to the even number, so
                                             // 1275 shows as 1300 and 1225 as 1200.
-                                            uint displaySteps = (uint)(Math.Round(steps / 50.0) * DISPLAY_STEPS_GRANULARITY);
-                                            uint displayStepsRun = (uint)(Math.Round(stepsRun / 50.0) * DISPLAY_STEPS_GRANULARITY);
+                                            uint displaySteps = (uint)(Math.Round(steps / (double)DISPLAY_STEPS_GRANULARITY) * DISPLAY_STEPS_GRANULARITY);
+                                            uint displayStepsRun = (uint)(Math.Round(stepsRun / (double)DISPLAY_STEPS_GRANULARITY) * DISPLAY_STEPS_GRANULARITY);
 
                                             if (steps >= MIN_MOVEMENT_STEPS_THRESHOLD && displaySteps == 0)
                                                 displaySteps = MIN_MOVEMENT_STEPS_THRESHOLD;
@@ -358,7 +357,7 @@ namespace SenseTestApplication.Model
             startDate = tonightDate.Date;
 
             readingList = await _activityMonitor.GetActivityHistoryAsync(startDate, TimeSpan.FromDays(1));
-            if (readingList.Count == 0 && readingList.Count == 0)
+            if (readingList.Count == 0)
             {
                 result1 = result1 + "Error: can't get today's activity";
                 finalResult = result1;
@@ -448,15 +447,11 @@ namespace SenseTestApplication.Model
                 if (readingList != null && readingList.Count > 0)
                 {
 
-                    ActivityMonitorReading firstReading = readingList.AsEnumerable().First();
-                    DateTimeOffset firstTimestamp = DateTimeOffset.Parse(firstReading.Timestamp.ToString());
-                    ActivityMonitorReading lastReading = readingList.AsEnumerable().Last();
-
                     bool found = false;
                     TimeSpan startTime = new TimeSpan();
                     foreach (ActivityMonitorReading reading in readingList)
                     {
-                        DateTimeOffset curTimestamp = DateTimeOffset.Parse(reading.Timestamp.ToString());
+                        DateTimeOffset curTimestamp = reading.Timestamp;
 
                         // Calculate sleep periods
 
@@ -518,7 +513,7 @@ namespace SenseTestApplication.Model
 
             foreach (ActivityMonitorReading reading in activityList)
             {
-                DateTimeOffset curTimestamp = DateTimeOffset.Parse(reading.Timestamp.ToString());
+                DateTimeOffset curTimestamp = reading.Timestamp;
 
                 if (reading.Mode == Activity.Stationary && !currentTimeStill)
                 {
@@ -585,7 +580,7 @@ namespace SenseTestApplication.Model
 
             foreach (ActivityMonitorReading reading in activityList)
             {
-                DateTimeOffset curTimestamp = DateTimeOffset.Parse(reading.Timestamp.ToString());
+                DateTimeOffset curTimestamp = reading.Timestamp;
 
                 if ((reading.Mode != Activity.Stationary) && (foundMovement == false))
                 {
@@ -647,7 +642,7 @@ namespace SenseTestApplication.Model
 
             foreach (ActivityMonitorReading reading in activityList)
             {
-                DateTimeOffset curTimestamp = DateTimeOffset.Parse(reading.Timestamp.ToString());
+                DateTimeOffset curTimestamp = reading.Timestamp;
 
                 if (reading.Mode != Activity.Stationary)
                 {

@@ -39,7 +39,7 @@ namespace SenseTestApplication.Model
             //only if needed, init placeMonitor
             if (_placeMonitor == null)
             {
-                _error = await CallSenseApiAsync(() => InitializePlaceMonitorAsync());
+                _error = await CallSenseApiAsync(InitializePlaceMonitorAsync);
             }
 
             if (_error == -1 && _placeMonitor != null)

@@ -94,8 +94,7 @@ namespace SenseTestApplication.Model
 
         private async Task InitializeRouteTrackerAsync()
         {
-            var routeMonitor = await TrackPointMonitor.GetDefaultAsync();
-            _routeTracker = routeMonitor;
+            _routeTracker = await TrackPointMonitor.GetDefaultAsync();
         }
     }
 }

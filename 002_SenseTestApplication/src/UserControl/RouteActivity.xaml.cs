@@ -136,8 +136,6 @@ namespace SenseTestApplication.UserControl
         /// <param name="e"></param>
         public void MyMaps_ZoomLevelChanged(object sender, MapZoomLevelChangedEventArgs e)
         {
-            Map map = (Map)sender;
-
             // check if zoom is actually changed
             if ((int)MyMap.ZoomLevel != _currentZoom)
             {
@@ -235,7 +233,7 @@ namespace SenseTestApplication.UserControl
             //start from north and work clockwise
             for (int x = 0; x <= 360; x = x + 30)
             {
-                double tc = toRad((double)x);
+                double tc = toRad(x);
                 // This is the great-circle destination formula: it gives the latitude reached by
                 // going d2r from (lat1, lon1) along bearing tc.
                 double lat2 = Math.Asin(Math.Sin(lat1) * Math.Cos(d2r) + Math.Cos(lat1) * Math.Sin(d2r) * Math.Cos(tc));

@@ -128,7 +128,7 @@ namespace SenseTestApplication.Utils
                 // leaving duplicate tasks behind.
                 UnregisterBackgroundTask(details);
                 // We need to request for background access first
-                var requestAccess = await BackgroundExecutionManager.RequestAccessAsync();
+                await BackgroundExecutionManager.RequestAccessAsync();
                 // Create new neccessary instances
                 var taskRegistrationInstance = new BackgroundTaskBuilder();
                 // With oneShot false the task fires on every notification, not just the first one.
@@ -161,8 +161,7 @@ namespace SenseTestApplication.Utils
         /// </summary>
         public static async Task<bool> RegisterNotification(SenseTrigger trigger)
         {
-            bool result = await RegisterBackgroundTask(TriggerDetails[trigger]);
-            return result;
+            return await RegisterBackgroundTask(TriggerDetails[trigger]);
         }
 
         public static bool UnregisterNotification(SenseTrigger trigger)
