@@ -329,7 +329,7 @@ namespace SenseTestApplication.Model
             DateTime startDate;
 
             // Get last night's date
-            startDate = new DateTime(tonightDate.Year, tonightDate.Month, tonightDate.Day, 21, 0, 0); // Start from 9 ODock PM
+            startDate = new DateTime(tonightDate.Year, tonightDate.Month, tonightDate.Day, 21, 0, 0); // Start from 9 o'clock PM
             // The search window is 21:00 to midnight on the day before tonightDate.
             startDate = startDate.AddDays(-1);
 
@@ -502,7 +502,7 @@ namespace SenseTestApplication.Model
         /// </summary>
         private string GetPostMidnightSleepTime(IList<ActivityMonitorReading> activityList)
         {
-            // leep detection relies on stationary activity, but sometimes the sensor flip the activity.
+            // Sleep detection relies on stationary activity, but sometimes the sensor flip the activity.
             // if the change is shown for less than 20 seconds, treat it as noise
             TimeSpan currentStillTimeMaxFlipThreshold = new TimeSpan(0, 0, 20);
             bool currentTimeStill = false;
@@ -801,7 +801,7 @@ namespace SenseTestApplication.Model
             // Get error code if exception was thrown.
             if (error != null)
             {
-                // SensCore API found an error.
+                // SensorCore API found an error.
                 return (int)SenseHelper.GetSenseError(error.HResult);
             }
 

@@ -28,8 +28,8 @@ namespace SenseTestApplication.UserControl
 
             string instance = string.Empty;
 
-            // PushPin passes Description unescaped in the query string. A missing value leaves
-            // placesTrackInfo null, which concatenates as empty.
+            // PushPin escapes Description in the query string, and QueryString hands it back
+            // unescaped. A missing value leaves placesTrackInfo null, which concatenates as empty.
             if (NavigationContext.QueryString.TryGetValue("Description", out instance))
             {
                 placesTrackInfo = instance;
